@@ -1,0 +1,5 @@
+using FFmpeg.AutoGen;
+
+namespace FFmpeg.Base
+{
+}
