@@ -395,9 +395,8 @@ namespace Ixnevia.Video
                     break;
             }
 
-            // With scaleHeight set, the watermark is scaled first, the value becoming the scale
-            // filter's first (width) argument with -1 keeping ratio.
-            string scaledVideo = watermarkParams.scaleHeight > 0 ? "[1:v] scale=" + watermarkParams.scaleHeight + ":-1 [scaled];[0:v][scaled]" : "[0:v][1:v]";
+            // With scaleHeight set, the watermark is scaled first to that height, -1 keeping ratio.
+            string scaledVideo = watermarkParams.scaleHeight > 0 ? "[1:v] scale=-1:" + watermarkParams.scaleHeight + " [scaled];[0:v][scaled]" : "[0:v][1:v]";
 
             try
             {
