@@ -57,10 +57,10 @@ namespace Ixnevia.Tests
         /// <summary>
         /// A 320x240, 30 fps H.264 clip of a lavfi video source with a sine audio track.
         /// </summary>
-        public FileInfo MakeClip(string name, int seconds, string source = "testsrc=decimals=0")
+        public FileInfo MakeClip(string name, int seconds, string source = "testsrc", string encoding = "-g 30")
         {
             var clip = new FileInfo(NewPath(name));
-            Run("ffmpeg", $"-v error -f lavfi -i {source}:size=320x240:rate=30 -f lavfi -i sine=frequency=440 -t {seconds} -c:v libx264 -g 30 -pix_fmt yuv420p -c:a aac \"{clip.FullName}\"");
+            Run("ffmpeg", $"-v error -f lavfi -i {source}=size=320x240:rate=30 -f lavfi -i sine=frequency=440 -t {seconds} -c:v libx264 {encoding} -pix_fmt yuv420p -c:a aac \"{clip.FullName}\"");
             return clip;
         }
 

@@ -104,7 +104,7 @@ namespace Ixnevia.Tests
         [Fact]
         public async Task AddWatermarkToVideo_OverlaysScaledPictureInPlaceAndWindow()
         {
-            var black = _fixture.MakeClip("black.mp4", 4, "color=c=black");
+            var black = _fixture.MakeClip("black.mp4", 4, "color");
             var watermark = new WatermarkParams { location = WatermarkLocation.BottomRight, startTime = 1, endTime = 3, scaleHeight = 16 };
 
             var marked = await _service.AddWatermarkToVideo(black, _fixture.Picture, _fixture.NewPath("marked.mp4"), watermark);
