@@ -20,7 +20,7 @@ namespace FFmpeg.Base
         unsafe public static bool FindStreamInfo(AVFormatContext context)
         {
             var result = FFmpegInvoke.avformat_find_stream_info(context.NativeObj, null);
-            return result < 0;
+            return result >= 0;
         }
     }
 }

@@ -32,14 +32,14 @@ namespace FFmpeg.Base
         unsafe public static bool Fill(AVFrame frame, SByteBuffer buffer, AVPixelFormat format, int width, int height)
         {
             var result = FFmpegInvoke.avpicture_fill((AutoGen.AVPicture*)frame.NativeObj, buffer.NativeObj, format, width, height);
-            // Success is counted only when the native result is exactly zero.
-            return result == 0;
+            // The native fill gives the picture's byte count on success, a negative code on failure.
+            return result >= 0;
         }
 
         unsafe public static bool Fill(AVPicture picture, SByteBuffer buffer, AVPixelFormat format, int width, int height)
         {
             var result = FFmpegInvoke.avpicture_fill(picture.NativeObj, buffer.NativeObj, format, width, height);
-            return result == 0;
+            return result >= 0;
         }
     }
 }
