@@ -1,6 +1,7 @@
 namespace Ixnevia.Tests
 {
     using System;
+    using System.Globalization;
     using System.IO;
     using System.Threading.Tasks;
 
@@ -29,6 +30,21 @@ namespace Ixnevia.Tests
             Assert.Equal(30, info.FrameRate);
             Assert.Equal(TimeSpan.FromSeconds(4), info.Length);
             Assert.Equal("h264", info.CodecName);
+
+            // A 29.97 fps clip probed where the decimal separator is a comma.
+            var ntsc = _fixture.MakeClip("ntsc.mp4", 4, encoding: "-g 30 -r 30000/1001");
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                info = await _service.CreateVideoFile(ntsc).GenerateVideoInfo();
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
+
+            Assert.Equal(30, info.FrameRate);
+            Assert.Equal(TimeSpan.FromSeconds(4), info.Length);
         }
 
         [Fact]
@@ -65,6 +81,11 @@ namespace Ixnevia.Tests
             Assert.Equal("320", VideoFixture.Probe(full, "stream=width"));
             Assert.Equal("160", VideoFixture.Probe(scaled, "stream=width"));
             Assert.Equal("1", VideoFixture.Probe(scaled, "stream=nb_read_frames -count_frames"));
+
+            // ffmpeg does not overwrite the existing picture, and the picture is kept.
+            File.Copy(_fixture.Picture.FullName, scaled.FullName, true);
+            Assert.Null(await video.CreateVideoThumnail(scaled.FullName, new VideoFile.ThumbnailOptions { OverrideExisting = false }));
+            Assert.Equal(File.ReadAllBytes(_fixture.Picture.FullName), File.ReadAllBytes(scaled.FullName));
         }
 
         [Fact]

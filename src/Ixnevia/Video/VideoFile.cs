@@ -243,7 +243,11 @@ namespace Ixnevia.Video
                  var TimeoutToUse= (int)((segments.Length/2 ) + 1)* kFFMpegTimeout1Minute;  // 1 minute
                 return await RunFFmpegAsync(outputdFile, sbFilterComplexInput.ToString(), processPriority, TimeoutToUse);
             }
-            catch { return null; }
+            catch (Exception e)
+            {
+                _logger.LogErrorEx("Failed to trim video segments", e);
+                return null;
+            }
         }
 
         public async Task<FileInfo> Concat(FileInfo[] files, string outputFile = "")
@@ -493,8 +497,9 @@ namespace Ixnevia.Video
                     JsonUtils.Deserialize<FFProbe.FFProbeFileInfoResult>(RunFFProbe(args), false, false);
                 return new VideoInformation()
                 {
-                    FrameRate = int.Parse(fileInfo.Streams[0].RFrameRate.Split('/')[0]),
-                    Length = new TimeSpan(0, 0, 0, (int)float.Parse(fileInfo.Streams[0].Duration), 0),
+                    // r_frame_rate is a rational such as "30000/1001", rounded to whole frames.
+                    FrameRate = (int)Math.Round(int.Parse(fileInfo.Streams[0].RFrameRate.Split('/')[0]) / (double)int.Parse(fileInfo.Streams[0].RFrameRate.Split('/')[1])),
+                    Length = new TimeSpan(0, 0, 0, (int)float.Parse(fileInfo.Streams[0].Duration, CultureInfo.InvariantCulture), 0),
                     ResolutionHeight = fileInfo.Streams[0].Height,
                     ResolutionWidth = fileInfo.Streams[0].Width,
                     CodecName = fileInfo.Streams[0].CodecName
@@ -598,6 +603,8 @@ namespace Ixnevia.Video
             };
 
             Process ffmpegProcess=null;
+            // An output that is already there was not made by this run, so a failure keeps it.
+            bool outputExisted = File.Exists(outputFile.FullName);
             try
             {
                 ffmpegProcess = Process.Start(ffmpegProcessStartInfo);
@@ -651,15 +658,15 @@ namespace Ixnevia.Video
                 _logger.LogError($"Did not complete ffmpeg operation successfully [timeout {isTimeout} '{timeoutToUse}']");
                 _logger.LogWarning($"Did not complete ffmpeg operation successfully" + $"[exitcode:{GetSafeExitCode(ffmpegProcess)}]");
 
-                if (outputFile.Exists)
+                try
                 {
-                    try
-                    {
-                        // The process is killed and a partial output deleted only when an output
-                        // file exists.
-                        ffmpegProcess.Kill();
-                    }
-                    catch { }
+                    // A process still running after the wait is killed; a partial output that
+                    // this run made is deleted.
+                    ffmpegProcess.Kill();
+                }
+                catch { }
+                if (!outputExisted && outputFile.Exists)
+                {
                     try
                     {
                         File.Delete(outputFile.FullName);
@@ -670,6 +677,7 @@ namespace Ixnevia.Video
                     }
                 }
 
+                ffmpegProcess.Dispose();
                 return null;
             }
 
