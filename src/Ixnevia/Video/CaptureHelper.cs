@@ -35,7 +35,7 @@ namespace Ixnevia.Video
             }
 
             // set output file name and extension
-            string fileName = GenerateVideoFileName(title) + ".mp4";
+            string fileName = GenerateVideoFileName(title, outFullPath) + ".mp4";
             // Only reached after the folder exists, so callers get a file path only on success.
             outFullPath = Path.Combine(outFullPath, fileName);
 
@@ -61,16 +61,16 @@ namespace Ixnevia.Video
         private const string kSessionTimeFormat = "MM-dd-yyyy_H-mm-ss-fff";
         /// <summary>
         /// The timestamp includes milliseconds, e.g. "Clip 03-14-2024_9-05-07-123", so names rarely
-        /// collide; the loop retries while a file of that exact extensionless name exists.
+        /// collide; the loop retries while a capture of that name exists in the folder.
         /// </summary>
-        private string GenerateVideoFileName(string name)
+        private string GenerateVideoFileName(string name, string folder)
         {
             string result;
             do
             {
                 result = name + " " + DateTime.Now.ToString(kSessionTimeFormat);
             }
-            while (File.Exists(result));
+            while (File.Exists(Path.Combine(folder, IxneVia.Client.CommonUtils.SharedFramework.FilesHelper.SafeFileName(result) + ".mp4")));
 
             // The name is sanitised and any extension is dropped; the caller appends ".mp4".
             return Path.GetFileNameWithoutExtension(IxneVia.Client.CommonUtils.SharedFramework.FilesHelper.SafeFileName(result) + Path.GetExtension(result));

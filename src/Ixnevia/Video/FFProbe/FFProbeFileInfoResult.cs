@@ -32,16 +32,16 @@ namespace Ixnevia.Video.FFProbe
         [JsonProperty("hearing_impaired")]
         public int HearingImpaired { get; set; }
 
-        /// <summary>
-        /// Properties without JsonProperty bind by property name, so snake_case keys such as
-        /// visual_impaired stay 0.
-        /// </summary>
+        [JsonProperty("visual_impaired")]
         public int VisualImpaired { get; set; }
 
+        [JsonProperty("clean_effects")]
         public int CleanEffects { get; set; }
 
+        [JsonProperty("attached_pic")]
         public int AttachedPic { get; set; }
 
+        [JsonProperty("timed_thumbnails")]
         public int TimedThumbnails { get; set; }
 
         public int Captions { get; set; }
@@ -52,6 +52,7 @@ namespace Ixnevia.Video.FFProbe
 
         public int Dependent { get; set; }
 
+        [JsonProperty("still_image")]
         public int StillImage { get; set; }
     }
 
@@ -195,16 +196,16 @@ namespace Ixnevia.Video.FFProbe
         public string TimeBase { get; set; }
 
         /// <summary>
-        /// These are int, so values beyond Int32 fail deserialization.
+        /// Tick counts in the stream's time base; long, as hours of a fine time base pass Int32.
         /// </summary>
         [JsonProperty("start_pts")]
-        public int StartPts { get; set; }
+        public long StartPts { get; set; }
 
         [JsonProperty("start_time")]
         public string StartTime { get; set; }
 
         [JsonProperty("duration_ts")]
-        public int DurationTs { get; set; }
+        public long DurationTs { get; set; }
 
         [JsonProperty("duration")]
         public string Duration { get; set; }
