@@ -41,7 +41,7 @@ namespace Ixnevia.Video
         /// <summary>
         /// Each started block of this many MB adds one base timeout to the ffmpeg wait.
         /// </summary>
-        private const int KOneMinTimeoutPerMB = 250;
+        private const int kMegaBytesPerTimeout = 250;
 
         public class ThumbnailOptions
         {
@@ -49,27 +49,27 @@ namespace Ixnevia.Video
             {
                 // A negative height asks ffmpeg's scale filter to derive it from the width.
                 OutputHeight = -1; // default -1 keeps ratio
-                KeepSsceptRatio = true;
+                KeepAspectRatio = true;
                 OverrideExisting = true;
             }
             public bool Scale { get; set; }
             public int OutputWidth { get; set; }
             public int OutputHeight { get; set; } // -1 keeps ratio
-            public bool KeepSsceptRatio { get; set; }
+            public bool KeepAspectRatio { get; set; }
             public bool OverrideExisting { get; set; }
         }
 
         /// <summary>
-        /// Pass new = true for an output that does not exist yet; otherwise the file must exist.
+        /// Pass isNew = true for an output that does not exist yet; otherwise the file must exist.
         /// </summary>
-        internal VideoFile(FileInfo videoFile, string obsDirPath, bool @new = false)
+        internal VideoFile(FileInfo videoFile, string obsDirPath, bool isNew = false)
         {
             if (!videoFile.IsVideo())
             {
                 throw new ArgumentException("File is not a video.");
             }
 
-            if (!@new && !videoFile.Exists)
+            if (!isNew && !videoFile.Exists)
             {
                 throw new FileNotFoundException();
             }
@@ -208,8 +208,8 @@ namespace Ixnevia.Video
             {
                 var outputdFile = CreateFile(outputFile);
                 var sbFilterComplexInput = new StringBuilder();
-                var sbFilterComplexStreamCount = new StringBuilder();
-                var sbFilterComplexStreamCount2 = new StringBuilder();
+                var sbFilterComplexVideoStreams = new StringBuilder();
+                var sbFilterComplexAudioStreams = new StringBuilder();
                 int i = 0;
                 foreach (var segment in segments)
                 {
@@ -223,18 +223,18 @@ namespace Ixnevia.Video
 
                     string arg = $"-ss {start} -t {duration} -i \"{_file.FullName}\" ";
                     sbFilterComplexInput.Append(arg);
-                    sbFilterComplexStreamCount.Append($"[{i}:v]");
-                    sbFilterComplexStreamCount2.Append($"[{i}:a]");
+                    sbFilterComplexVideoStreams.Append($"[{i}:v]");
+                    sbFilterComplexAudioStreams.Append($"[{i}:a]");
                     i++;
                 }
                 // Video and audio are joined by two separate concat filters, each with a single
                 // output stream.
-                sbFilterComplexStreamCount.Append($" concat={segments.Length}:1:0, setpts=PTS-STARTPTS [vid];");
-                sbFilterComplexStreamCount2.Append($" concat={segments.Length}:0:1, asetpts=PTS-STARTPTS [aud] ");
+                sbFilterComplexVideoStreams.Append($" concat={segments.Length}:1:0, setpts=PTS-STARTPTS [vid];");
+                sbFilterComplexAudioStreams.Append($" concat={segments.Length}:0:1, asetpts=PTS-STARTPTS [aud] ");
                 sbFilterComplexInput.Append(" -filter_complex ");
                 sbFilterComplexInput.Append('"');
-                sbFilterComplexInput.Append(sbFilterComplexStreamCount.ToString());
-                sbFilterComplexInput.Append(sbFilterComplexStreamCount2.ToString());
+                sbFilterComplexInput.Append(sbFilterComplexVideoStreams.ToString());
+                sbFilterComplexInput.Append(sbFilterComplexAudioStreams.ToString());
                 sbFilterComplexInput.Append('"');
                 sbFilterComplexInput.Append(" -map [vid] -map [aud] -y \"" + outputdFile.FullName + '\"');
                 
@@ -425,7 +425,7 @@ namespace Ixnevia.Video
 
             string scaleParams = string.Empty;
             if (options.Scale)
-                scaleParams = $"scale=w={options.OutputWidth}:h={options.OutputHeight}" + (options.KeepSsceptRatio ? ":force_original_aspect_ratio=increase " : string.Empty);
+                scaleParams = $"scale=w={options.OutputWidth}:h={options.OutputHeight}" + (options.KeepAspectRatio ? ":force_original_aspect_ratio=increase " : string.Empty);
                 
             // -vframes 1 writes only the first frame.
             string args = $"-i \"{_file.FullName}\" " + (options.Scale ? $"-vf {scaleParams} " : string.Empty) + "-vframes 1 \"" + thumnailOutputFile + "\"";
@@ -444,7 +444,7 @@ namespace Ixnevia.Video
         /// <summary>
         /// Add a suffix to a video file name
         /// </summary>
-        public static bool RenameVideoFile(string file, string prefix, out string destFile)
+        public static bool RenameVideoFile(string file, string suffix, out string destFile)
         {
             destFile = file;
             bool isSuccessfull=false;
@@ -452,7 +452,7 @@ namespace Ixnevia.Video
             {
                 var originalReplayFile = new FileInfo(file);
                 var dest = originalReplayFile.Directory.FullName + "\\" + 
-                    Path.GetFileNameWithoutExtension(originalReplayFile.Name) + prefix + Path.GetExtension(originalReplayFile.Name);
+                    Path.GetFileNameWithoutExtension(originalReplayFile.Name) + suffix + Path.GetExtension(originalReplayFile.Name);
 
                 // Thread.Sleep when file renaming fails due to reading process in progress..  3 retires
                 const int retries = 3;
@@ -546,7 +546,7 @@ namespace Ixnevia.Video
         /// </summary>
         private string RunFFProbe(string args, ProcessPriorityClass? processPriority=null, int? timeout = null)
         {
-            using (var ffmpegProcess = Process.Start(
+            using (var ffprobeProcess = Process.Start(
                 new ProcessStartInfo
                 {
                     FileName = Path.Combine(_obsDirPath, kFFProbeFile),
@@ -559,9 +559,9 @@ namespace Ixnevia.Video
             {
                 try
                 {
-                    if (ffmpegProcess != null && processPriority.HasValue)
+                    if (ffprobeProcess != null && processPriority.HasValue)
                     {
-                        ffmpegProcess.PriorityClass = processPriority.Value;
+                        ffprobeProcess.PriorityClass = processPriority.Value;
                     }
                 }
                 catch (Exception e)
@@ -569,7 +569,7 @@ namespace Ixnevia.Video
                     _logger.LogErrorEx("Failed to start ffmpeg process", e);
                     return null;
                 }
-                if (ffmpegProcess == null)
+                if (ffprobeProcess == null)
                 {
                     _logger.LogError("ffprobe process is null (??)");
                     return null;
@@ -578,13 +578,13 @@ namespace Ixnevia.Video
                 string output=null;
                 try
                 {
-                    output = ffmpegProcess.StandardOutput.ReadToEnd();
+                    output = ffprobeProcess.StandardOutput.ReadToEnd();
                 }
                 catch
                 { 
                 }
                 
-                ffmpegProcess.WaitForExit(kFFProbeTimeout);
+                ffprobeProcess.WaitForExit(kFFProbeTimeout);
 
                 return output;
             }
@@ -634,7 +634,7 @@ namespace Ixnevia.Video
 
             // Base timeout per started 250 MB block, e.g. 600 MB gives (600/250 + 1) * 3 min = 9
             // minutes.
-            var minTimeout = (fileSize / KOneMinTimeoutPerMB + 1) * kFFMpegTimeout; //min timout is kFFMpegTimeout. for file bigger then 250MB , we add kFFMpegTimeout per each file part of 250MB
+            var minTimeout = (fileSize / kMegaBytesPerTimeout + 1) * kFFMpegTimeout; //min timout is kFFMpegTimeout. for file bigger then 250MB , we add kFFMpegTimeout per each file part of 250MB
 
 
             var timeoutToUse = timeout.HasValue ? timeout.Value : minTimeout;
