@@ -238,10 +238,10 @@ namespace Ixnevia.Video
                 sbFilterComplexInput.Append('"');
                 sbFilterComplexInput.Append(" -map [vid] -map [aud] -y \"" + outputdFile.FullName + '\"');
                 
-                 // One minute per two segments plus one, e.g. 5 segments give 3 minutes; RunFFmpeg
-                 // raises it to its size-based minimum.
-                 var TimeoutToUse= (int)((segments.Length/2 ) + 1)* kFFMpegTimeout1Minute;  // 1 minute
-                return await RunFFmpegAsync(outputdFile, sbFilterComplexInput.ToString(), processPriority, TimeoutToUse);
+                // One minute per two segments plus one, e.g. 5 segments give 3 minutes; RunFFmpeg
+                // raises it to its size-based minimum.
+                var timeoutToUse = (segments.Length / 2 + 1) * kFFMpegTimeout1Minute;
+                return await RunFFmpegAsync(outputdFile, sbFilterComplexInput.ToString(), processPriority, timeoutToUse);
             }
             catch (Exception e)
             {
@@ -472,7 +472,7 @@ namespace Ixnevia.Video
                     {
                         string msg = $"Fail to rename replay video file [{retries - i + 1}/{retries}]: {dest}";
                         i--;
-                        _logger.LogWarningEx($"{msg}", e);
+                        _logger.LogWarningEx(msg, e);
                         Thread.Sleep(500);
                     }
                 }

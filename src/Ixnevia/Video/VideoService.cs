@@ -109,7 +109,7 @@ namespace Ixnevia.Video
 
             var videoToTrim = this.CreateVideoFile(videoFile);
             // Segments are passed on as (start, end) pairs in the given order.
-            var segments = Array.ConvertAll(trimParams, from => new Tuple<int, int>(from.startTime, from.endTime));
+            var segments = Array.ConvertAll(trimParams, segment => new Tuple<int, int>(segment.startTime, segment.endTime));
             return await videoToTrim.TrimVideo(segments, outputfile, processPriority);
         }
 

@@ -61,16 +61,8 @@ namespace Ixnevia.Video
                 var ownerName = uploadParams.Token ?? "brivafen";
                 
                 // Chunks are 1 MiB, e.g. a 25 MiB clip goes up in 25 chunks.
-                ChunkedUploader u = new ChunkedUploader(new ChunkedUploader.Parameters("direct", uploadParams.File, ownerName, chunkSize: 1 * 1024 * 1024));
-                string url = null;
-                try
-                {
-                    url = await u.UploadFileAsync(token, uploadParams.OnProgress);
-                }
-                catch (Exception e)
-                {
-                    throw e;
-                }
+                ChunkedUploader uploader = new ChunkedUploader(new ChunkedUploader.Parameters("direct", uploadParams.File, ownerName, chunkSize: 1 * 1024 * 1024));
+                string url = await uploader.UploadFileAsync(token, uploadParams.OnProgress);
 
                 // An empty URL from the uploader means it failed without throwing.
                 if (string.IsNullOrEmpty(url))
