@@ -53,7 +53,7 @@ namespace FFmpeg.Base
         unsafe public static bool Open2(AVCodecContext context, AVCodec codec)
         {
             var result = FFmpegInvoke.avcodec_open2(context.NativeObj, codec.NativeObj, null);
-            return result < 0 ? false : true;
+            return result >= 0;
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace FFmpeg.Base
             int temp = 0;
             var result = FFmpegInvoke.avcodec_decode_video2(codecContext.NativeObj, frame.NativeObj, &temp, packet.NativeObj);
             frameFinished = temp > 0;
-            return result < 0 ? false : true;
+            return result >= 0;
         }
 
         unsafe public static void Close(AVCodecContext codecContext)

@@ -27,7 +27,7 @@ namespace FFmpeg.Base
         unsafe public static AVFrame Alloc()
         {
             var frame = FFmpegInvoke.av_frame_alloc();
-            if (frame != null) { return new Base.AVFrame(frame); }
+            if (frame != null) { return new AVFrame(frame); }
             return null;
         }
     }
