@@ -68,12 +68,13 @@ namespace Ixnevia.Video
             string result;
             do
             {
-                result = name + " " + DateTime.Now.ToString(kSessionTimeFormat);
+                var timedName = name + " " + DateTime.Now.ToString(kSessionTimeFormat);
+                // The name is sanitised and any extension is dropped; the caller appends ".mp4".
+                result = Path.GetFileNameWithoutExtension(IxneVia.Client.CommonUtils.SharedFramework.FilesHelper.SafeFileName(timedName) + Path.GetExtension(timedName));
             }
-            while (File.Exists(Path.Combine(folder, IxneVia.Client.CommonUtils.SharedFramework.FilesHelper.SafeFileName(result) + ".mp4")));
+            while (File.Exists(Path.Combine(folder, result + ".mp4")));
 
-            // The name is sanitised and any extension is dropped; the caller appends ".mp4".
-            return Path.GetFileNameWithoutExtension(IxneVia.Client.CommonUtils.SharedFramework.FilesHelper.SafeFileName(result) + Path.GetExtension(result));
+            return result;
         }
 
         private string GetExtensionVideosFolder(string videoCaptureDir, string extensionName)
